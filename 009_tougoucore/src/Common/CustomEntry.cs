@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace tougou_core.Common
+{
+    public class CustomEntry : Entry
+    {
+        public CustomEntry()
+        {
+        }
+    }
+}
