@@ -39,7 +39,7 @@ namespace QuaviVex.EventManagerLib
             
         }
 
-        public static void Listen(string eventName , EventHandler eventHandler,object owner)
+        public static void Listen(string eventName , EventHandler eventHandler,object owner = null)
         {
             var myevent =new EventInformation(eventName, eventHandler, owner);
             List<EventInformation> myEvents=new List<EventInformation >();
@@ -58,7 +58,7 @@ namespace QuaviVex.EventManagerLib
             }
            
         }
-        public static void StopListen(string eventName, object owner)
+        public static void StopListen(string eventName, object owner = null)
         {
             List<EventInformation> myEvents = new List<EventInformation>();
             var hasEvents = eventManagerDic.TryGetValue(eventName, out myEvents);
