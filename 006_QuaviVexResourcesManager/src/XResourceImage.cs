@@ -42,7 +42,7 @@ namespace QuaviVex.ResourcesManager
             }
             try
             {
-                var bytes = await client.GetByteArrayAsync(url);
+                var bytes = await client.GetByteArrayAsync(url).ConfigureAwait(false);
                 Directory.CreateDirectory(Path);
                 File.WriteAllBytes(file, bytes);
                 return true;

@@ -29,7 +29,7 @@ namespace QuaviVex.ResourcesManager
         /// </summary>
         public async Task ImportPath(string url, bool merge)
         {
-            var result = await new RestService { Url = url, Method = "GET", Timeout = 10 }.Run();
+            var result = await new RestService { Url = url, Method = "GET", Timeout = 10 }.Run().ConfigureAwait(false);
             if (result.HasErrors)
             {
                 return;

@@ -17,6 +17,7 @@ using Xamarin.Forms;
 using tougou_core.Views;
 using tougou_core.Config;
 using Connectivity = Xamarin.Essentials.Connectivity;
+using MasterPageView = tougou_core.Views.MasterPageView;
 using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 using System.IO;

@@ -54,10 +54,10 @@ namespace QuaviVex.RestServiceApi
                     }
                 }
                 using (var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(Timeout)))
-                using (var response = await client.SendAsync(request, cts.Token))
+                using (var response = await client.SendAsync(request, cts.Token).ConfigureAwait(false))
                 {
                     StatusCode = response.StatusCode;
-                    result.Target = await response.Content.ReadAsStringAsync();
+                    result.Target = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     if (!response.IsSuccessStatusCode)
                     {
                         result.Errors.Add(new ErrorDescriber(new HttpRequestException(
@@ -74,7 +74,7 @@ namespace QuaviVex.RestServiceApi
 
         public async Task<DataResult<T>> Run<T>()
         {
-            var text = await Run();
+            var text = await Run().ConfigureAwait(false);
             var result = new DataResult<T>();
             result.Errors.AddRange(text.Errors);
             if (!text.HasErrors)

@@ -10,6 +10,10 @@ namespace tougou_core.Config
 
         // Basic 認証の資格情報
         public const string KEY_TOKEN_RENDER = "YOUR_BASIC_AUTH_USER:YOUR_BASIC_AUTH_PASSWORD";
+        // NCMB のキーと保存する資格情報の AES キー
+        public const string NCMB_APPLICATION_KEY = "YOUR_NCMB_APPLICATION_KEY";
+        public const string NCMB_CLIENT_KEY = "YOUR_NCMB_CLIENT_KEY";
+        public const string KEY_AES_CREDENTIALS = "YOUR_AES_KEY_PLACEHOLDER_32BYTES";
 
         public const string ERROR_CODE_SUCCESS = "0";
         public const string ERROR_CODE_GO_LOGIN_SCREEN = "01";

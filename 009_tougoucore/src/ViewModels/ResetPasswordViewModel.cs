@@ -42,7 +42,7 @@ namespace tougou_core.ViewModels
                 else if (CustomerNo.StartsWith("P") || CustomerNo.StartsWith("p") || Regex.IsMatch(CustomerNo, "^\\d"))
                 {
                     // Every P or p is removed, not only the leading one, so "P12P3" becomes
-                    // "1233"; digit-led numbers pass through unchanged.
+                    // "123"; digit-led numbers pass through unchanged.
                     var customerNo = CustomerNo.Replace("P", "").Replace("p", "");
                     resessResetPassLink = "https://water-service.example/mypage/authenticate/forget_password" + "?customer_no=" + customerNo;
                 }

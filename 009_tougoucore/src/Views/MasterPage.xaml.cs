@@ -23,6 +23,8 @@ using Tougou_Core.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace tougou_core.Views
 {
@@ -499,7 +501,7 @@ namespace tougou_core.Views
 			}
 			BodyData["password"] = localStorage.Result.Value;
 			//Request
-			DataResult<APIResponse<Models.APIsResponse.UserInforResponse.OTPInfoData>> userInforResult = await new QuaviVex.RestServiceApi.RestService
+			QuaviVex.RestServiceApi.Result.DataResult<APIResponse<Models.APIsResponse.UserInforResponse.OTPInfoData>> userInforResult = await new QuaviVex.RestServiceApi.RestService
 			{
 				Url = "https://mypage-service.example/mypage/api_server/otp_login",
 				Method = "Post",

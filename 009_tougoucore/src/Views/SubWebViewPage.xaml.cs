@@ -1,4 +1,4 @@
-using ResourcesManager;
+using QuaviVex.ResourcesManager;
 
 using Xamarin.Forms;
 

@@ -43,6 +43,10 @@ namespace tougou_core.Common.Constants
         public static bool ON_TOP_PAGE = false;
         public static bool IS_IOS_VER_10 = false;
         /// <summary>
+        /// Padding under the status bar, used on iOS 10 where the platform safe area is missing.
+        /// </summary>
+        public static Xamarin.Forms.Thickness SAFE_INSETS = new Xamarin.Forms.Thickness(0, 20, 0, 0);
+        /// <summary>
         /// Written by App on every network check.
         /// </summary>
         public static bool IsNetworkConnected = false;

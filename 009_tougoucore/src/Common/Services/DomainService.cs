@@ -14,7 +14,7 @@ namespace tougou_core.Common.Services
                 Value = "WS"
             };
 
-            local.Load(Key: "domain");
+            local.Load(key: "domain");
             if (local.ErrorCode != 0)
             {
                 local.Add(item);
@@ -41,7 +41,7 @@ namespace tougou_core.Common.Services
                 Value = "PW"
             };
 
-            local.Load(Key: "domain");
+            local.Load(key: "domain");
             if (local.ErrorCode != 0)
             {
                 local.Add(item);
@@ -68,7 +68,7 @@ namespace tougou_core.Common.Services
                 Value = "ForU"
             };
 
-            local.Load(Key: "domain");
+            local.Load(key: "domain");
             if (local.ErrorCode != 0)
             {
                 local.Add(item);
@@ -95,7 +95,7 @@ namespace tougou_core.Common.Services
                 Value = "LC"
             };
 
-            local.Load(Key: "domain");
+            local.Load(key: "domain");
             if (local.ErrorCode != 0)
             {
                 local.Add(item);

@@ -28,5 +28,8 @@ namespace tougou_core.Models.Login
 
         // ログインを保持する日時の制限
         public int NumberDateRelogin { get; set; }
+
+        // ユーザーシステム（ロゴ画像の名前）
+        public string UserSystem { get; set; }
     }
 }

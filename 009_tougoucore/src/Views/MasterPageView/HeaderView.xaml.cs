@@ -20,6 +20,7 @@ namespace tougou_core.Views.MasterPageView {
         public HeaderView()
         {
             InitializeComponent();
+            RegisterEventListener();
 
             localStorage = new LocalStorage();
             localStorage.Load("user_system");
