@@ -166,7 +166,7 @@ class Backend
     static string TokenOf(HttpContext c)
     {
         string bearer = c.Request.Headers.Authorization.FirstOrDefault(a => a.StartsWith("Bearer "));
-        return c.Request.Headers["jwtoken"].FirstOrDefault() ?? bearer?.Substring(7) ?? c.Request.Cookies["session"];
+        return c.Request.Headers["jwtoken"].FirstOrDefault() ?? bearer?.Substring(7) ?? c.Request.Cookies["jwtoken"];
     }
 
     JsonNode UserOf(HttpContext c)
@@ -258,7 +258,7 @@ class Backend
             await Send(c, 401, "<html><head><title>401</title></head><body>ログインしてください。</body></html>", "text/html");
             return;
         }
-        c.Response.Cookies.Append("session", TokenOf(c), new CookieOptions { Path = "/", Secure = true });
+        c.Response.Cookies.Append("jwtoken", TokenOf(c), new CookieOptions { Path = "/", Secure = true });
         await Send(c, 200, "<html><head><title>" + host + path + "</title></head><body>" + (string)user["name"] + " 様</body></html>", "text/html");
     }
 

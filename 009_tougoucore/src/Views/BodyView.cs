@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using QuaviVex.EventManagerLib;
+using QuaviVex.HybridWebViewLib;
 using tougou_core.Common.Constants;
 using tougou_core.Common.Helpers;
 using tougou_core.Config;
@@ -33,9 +34,12 @@ namespace tougou_core.Views
             var page = new StackLayout { Spacing = 0, Children = { new HeaderView(), webView } };
             webView.VerticalOptions = LayoutOptions.FillAndExpand;
             webView.UserAgentString = " Mobile member_app";
-            webView.SetHeader(Configuration.AppSetting.Config.domain == "ForU"
+            // The first page gets the token as a cookie, the pages after it as a header.
+            var config = Configuration.AppSetting.Config;
+            webView.SetCookiesSetting(new List<CookieWebview> { new CookieWebview(config.certificateKey, AppConst.CERTIFICATE_KEY_VALUE) });
+            webView.SetHeader(config.domain == "ForU"
                 ? new Dictionary<string, string> { ["Authorization"] = "Bearer " + AppConst.CERTIFICATE_KEY_VALUE }
-                : new Dictionary<string, string> { ["Authorization"] = AppSetting.HEADER_AUTHORIZATION_VALUE, ["jwtoken"] = AppConst.CERTIFICATE_KEY_VALUE });
+                : new Dictionary<string, string> { ["Authorization"] = AppSetting.HEADER_AUTHORIZATION_VALUE, [config.headerJwtokenKey] = AppConst.CERTIFICATE_KEY_VALUE });
             Load(url);
 
             // Two star columns at 1:3: the dim overlay takes the left quarter and the menu the rest.

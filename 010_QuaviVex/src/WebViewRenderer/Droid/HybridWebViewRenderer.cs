@@ -66,7 +66,7 @@ namespace WebViewRenderer.Droid
                     case "UserAgentString":
                         Control.Settings.UserAgentString = (Element as QuaviVex.HybridWebViewLib.HybridWebView).UserAgentString;
                         break;
-                    case "SetAppCacheEnabled":
+                    case "AppCacheEnabled":
                         Control.Settings.SetAppCacheEnabled((Element as QuaviVex.HybridWebViewLib.HybridWebView).AppCacheEnabled);
                         break;
                     case "DomStorageEnabled":

@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using tougou_core.Common;
 using tougou_core.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

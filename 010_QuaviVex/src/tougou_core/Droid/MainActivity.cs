@@ -16,7 +16,7 @@ using tougou_core.Views;
 using tougou_core.Models;
 using QuaviVex.EventManagerLib;
 using Android.Content;
-using PushNotificationLib;
+using QuaviVex.PushNotificationLib;
 using Plugin.FirebasePushNotification;
 
 namespace tougou_core.Droid
