@@ -129,8 +129,9 @@ namespace Android
         public static Activity Launch(Assembly app)
         {
             var type = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-            // The app's own files (its documents folder) live in the device data folder.
-            Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(DataDir, "files")).FullName);
+            // The app's home and documents folder are in the device data folder.
+            Environment.SetEnvironmentVariable("HOME", DataDir);
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             return MainLooper.Invoke(() =>
             {
                 var activity = (Activity)Activator.CreateInstance(type);

@@ -30,6 +30,9 @@ static class Program
         DeviceHost.Logged += line => Console.WriteLine("[device] " + line);
         DeviceHost.Killed += () => killed = true;
         Console.WriteLine("device data: " + DeviceHost.DataDir);
+        // The device keeps its network state from one start to the next.
+        var network = System.IO.Path.Combine(DeviceHost.DataDir, "network");
+        if (System.IO.File.Exists(network) && System.IO.File.ReadAllText(network).Trim() == "offline") Connectivity.SetNetworkAccess(NetworkAccess.None);
         var activity = DeviceHost.Launch(typeof(tougou_core.Droid.MainActivity).Assembly);
         Print();
         Console.WriteLine(Help);
@@ -141,6 +144,7 @@ static class Program
                 break;
             case "offline":
             case "online":
+                System.IO.File.WriteAllText(System.IO.Path.Combine(DeviceHost.DataDir, "network"), verb);
                 looper.Post(() => Connectivity.SetNetworkAccess(verb == "online" ? NetworkAccess.Internet : NetworkAccess.None));
                 break;
             case "token":
@@ -194,7 +198,9 @@ static class Program
     static Screen.Target Find(string which)
     {
         if (int.TryParse(which, out var n) && n >= 1 && n <= targets.Count) return targets[n - 1];
-        return targets.FirstOrDefault(t => (t.Text ?? "").Contains(which)) ?? throw new ArgumentException("no element " + which);
+        // A text names the element that ends with it, else the first that holds it.
+        return targets.FirstOrDefault(t => t.Text == which || (t.Text ?? "").EndsWith(" " + which))
+            ?? targets.FirstOrDefault(t => (t.Text ?? "").Contains(which)) ?? throw new ArgumentException("no element " + which);
     }
 
     static T Find<T>(Element root) where T : Element

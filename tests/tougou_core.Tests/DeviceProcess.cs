@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Json;
+using System.Collections.Generic;
+
+namespace tougou_core.Tests
+{
+    /// <summary>
+    /// The app started on stubs/Device in a process of its own, driven by the device's commands.
+    /// </summary>
+    public sealed class DeviceProcess : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+        readonly Process process;
+
+        public string DataDir { get; }
+        /// <summary>Everything the device printed so far.</summary>
+        public StringBuilder Output { get; } = new StringBuilder();
+        /// <summary>The last screen printed.</summary>
+        public string Screen { get; private set; }
+
+        public DeviceProcess(string dataDir)
+        {
+            DataDir = dataDir;
+            var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
+            var start = new ProcessStartInfo("dotnet", Path.Combine(Root, "stubs/Device/bin", config, "net10.0/Device.dll"))
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+                StandardOutputEncoding = Encoding.UTF8,
+            };
+            start.Environment["DEVICE_DATA_DIR"] = dataDir;
+            process = Process.Start(start);
+            Read();
+        }
+
+        static string FindRoot()
+        {
+            var dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "tougou_core.sln"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+
+        string Read()
+        {
+            var screen = new StringBuilder();
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != null && line != "--- ready")
+            {
+                Output.AppendLine(line);
+                if (!line.StartsWith("[device]") && !line.StartsWith("commands:") && line != "(screen unchanged)") screen.AppendLine(line);
+            }
+            if (screen.Length > 0) Screen = screen.ToString();
+            return Screen;
+        }
+
+        /// <summary>Runs one command and returns the screen after it.</summary>
+        public string Do(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            return Read();
+        }
+
+        /// <summary>Types the ID and password into a new login page, ticks "remember" if asked, and taps ログイン.</summary>
+        public string LogIn(string id, string password, bool remember = false)
+        {
+            Do("type 1 " + id);
+            Do("type 3 " + password);
+            if (remember) Do("tap ログインIDを保存する");
+            return Do("tap ログイン");
+        }
+
+        /// <summary>The device's stored preferences.</summary>
+        public Dictionary<string, string> Preferences()
+        {
+            var file = Path.Combine(DataDir, "preferences.json");
+            return File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file)) : new Dictionary<string, string>();
+        }
+
+        public string[] BrowserOpened() => Output.ToString().Split('\n').Where(l => l.StartsWith("[device] browser opens ")).Select(l => l.Substring(23).Trim()).ToArray();
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+            {
+                process.StandardInput.WriteLine("quit");
+                if (!process.WaitForExit(5000)) process.Kill();
+            }
+            process.Dispose();
+        }
+    }
+}
