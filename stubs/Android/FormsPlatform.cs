@@ -150,6 +150,7 @@ namespace Xamarin.Forms.Platform.Android
             if (top == shown) return;
             var previous = shown;
             shown = top;
+            DeviceHost.Log("shows " + top?.GetType().Name);
             if (top != null) Renderers.CreateFor(top, this);
             DeviceHost.MainLooper.Post(() =>
             {

@@ -17,14 +17,15 @@ using Xamarin.Forms.Platform.Android;
 
 static class Program
 {
-    const string Help = "commands: tap N | type N TEXT | back | sleep | resume | offline | online | token TEXT | push JSON | open URL|N | js SCRIPT | pick PATH | cancel | quit";
+    const string Help = "commands: tap N | type N TEXT | back | sleep [MINUTES] | resume | offline | online | token TEXT | push JSON | open URL|N | js SCRIPT | pick PATH | cancel | quit";
     static int httpInFlight;
     static List<Screen.Target> targets = new List<Screen.Target>();
     static string lastScreen;
 
-    static int Main()
+    static int Main(string[] args)
     {
         Console.OutputEncoding = System.Text.Encoding.UTF8;
+        if (WithClock(args, out var exitCode)) return exitCode;
         WatchHttp();
         var killed = false;
         DeviceHost.Logged += line => Console.WriteLine("[device] " + line);
@@ -53,6 +54,35 @@ static class Program
             Print();
         }
         return 0;
+    }
+
+    static string ClockFile => System.IO.Path.Combine(DeviceHost.DataDir, "clock");
+
+    /// <summary>
+    /// The device's clock, which sleep MINUTES moves forward: the device runs itself again under
+    /// libfaketime reading the clock file (nothing changes when libfaketime is not installed).
+    /// </summary>
+    static bool WithClock(string[] args, out int exitCode)
+    {
+        exitCode = 0;
+        var library = new[] { "/usr/lib/x86_64-linux-gnu", "/usr/lib/aarch64-linux-gnu" }
+            .Select(dir => System.IO.Path.Combine(dir, "faketime/libfaketime.so.1")).FirstOrDefault(System.IO.File.Exists);
+        if (library == null || (Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("faketime")) return false;
+        if (!System.IO.File.Exists(ClockFile)) System.IO.File.WriteAllText(ClockFile, "+0");
+        var self = Environment.GetCommandLineArgs();
+        var start = new ProcessStartInfo(Environment.ProcessPath) { UseShellExecute = false };
+        foreach (var arg in System.IO.Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? self : self.Skip(1)) start.ArgumentList.Add(arg);
+        start.Environment["LD_PRELOAD"] = library;
+        start.Environment["FAKETIME_TIMESTAMP_FILE"] = ClockFile;
+        start.Environment["FAKETIME_NO_CACHE"] = "1";
+        start.Environment["FAKETIME_DONT_FAKE_MONOTONIC"] = "1";
+        start.Environment["DEVICE_DATA_DIR"] = DeviceHost.DataDir;
+        using (var device = Process.Start(start))
+        {
+            device.WaitForExit();
+            exitCode = device.ExitCode;
+        }
+        return true;
     }
 
     /// <summary>Counts the HTTP requests in flight, so the screen is read once they are answered.</summary>
@@ -138,6 +168,12 @@ static class Program
                 break;
             case "sleep":
                 looper.Post(activity.PerformPause);
+                if (int.TryParse(rest, out var minutes))
+                {
+                    var clock = System.IO.File.Exists(ClockFile) ? System.IO.File.ReadAllText(ClockFile).Trim().TrimStart('+').TrimEnd('m') : "0";
+                    System.IO.File.WriteAllText(ClockFile, "+" + (int.Parse(clock) + minutes) + "m");
+                    Console.WriteLine("[device] the device slept " + minutes + " minutes");
+                }
                 break;
             case "resume":
                 looper.Post(activity.PerformResume);

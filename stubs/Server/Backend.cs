@@ -23,7 +23,7 @@ class Backend
     public Backend(string dataFile)
     {
         data = JsonNode.Parse(File.ReadAllText(dataFile)).AsObject();
-        logo = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(dataFile), "logo.png"));
+        logo = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "logo.png"));
     }
 
     public async Task Handle(HttpContext c)

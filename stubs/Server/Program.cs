@@ -1,6 +1,6 @@
 // Stand-in for the app's backend servers (see README): one program answering every host the app
-// calls, by host and path, from data.json. Usage: Server STATE_DIR; it writes STATE_DIR/ca.pem and,
-// once listening, STATE_DIR/proxy_port.
+// calls, by host and path, from data.json. Usage: Server STATE_DIR [DATA_FILE]; it writes
+// STATE_DIR/ca.pem and, once listening, STATE_DIR/proxy_port.
 using System;
 using System.IO;
 using System.Linq;
@@ -16,7 +16,7 @@ using Microsoft.Extensions.Logging;
 var state = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "backend-stand-in");
 Directory.CreateDirectory(state);
 Tunnel.MakeCa(Path.Combine(state, "ca.pem"));
-var backend = new Backend(Path.Combine(AppContext.BaseDirectory, "data.json"));
+var backend = new Backend(args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data.json"));
 
 var builder = WebApplication.CreateBuilder();
 builder.Logging.ClearProviders();
