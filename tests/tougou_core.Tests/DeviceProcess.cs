@@ -22,11 +22,10 @@ namespace tougou_core.Tests
         /// <summary>The last screen printed.</summary>
         public string Screen { get; private set; }
 
-        public DeviceProcess(string dataDir)
+        public DeviceProcess(string dataDir, ServerProcess server = null)
         {
             DataDir = dataDir;
-            var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
-            var start = new ProcessStartInfo("dotnet", Path.Combine(Root, "stubs/Device/bin", config, "net10.0/Device.dll"))
+            var start = new ProcessStartInfo("dotnet", Built("Device"))
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -34,8 +33,20 @@ namespace tougou_core.Tests
                 StandardOutputEncoding = Encoding.UTF8,
             };
             start.Environment["DEVICE_DATA_DIR"] = dataDir;
+            if (server != null)
+            {
+                start.Environment["https_proxy"] = server.Proxy;
+                start.Environment["SSL_CERT_FILE"] = server.CaFile;
+            }
             process = Process.Start(start);
             Read();
+        }
+
+        /// <summary>The built program of a stand-in, in this test run's configuration.</summary>
+        public static string Built(string name)
+        {
+            var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
+            return Path.Combine(Root, "stubs", name, "bin", config, "net10.0", name + ".dll");
         }
 
         static string FindRoot()
@@ -47,14 +58,15 @@ namespace tougou_core.Tests
 
         string Read()
         {
-            var screen = new StringBuilder();
+            StringBuilder screen = null;
             string line;
             while ((line = process.StandardOutput.ReadLine()) != null && line != "--- ready")
             {
                 Output.AppendLine(line);
-                if (!line.StartsWith("[device]") && !line.StartsWith("commands:") && line != "(screen unchanged)") screen.AppendLine(line);
+                if (line.StartsWith("== ")) screen = new StringBuilder();
+                if (screen != null && !line.StartsWith("[device]")) screen.AppendLine(line);
             }
-            if (screen.Length > 0) Screen = screen.ToString();
+            if (screen != null) Screen = screen.ToString();
             return Screen;
         }
 
@@ -81,10 +93,16 @@ namespace tougou_core.Tests
             return File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file)) : new Dictionary<string, string>();
         }
 
+        public void Offline() => File.WriteAllText(Path.Combine(DataDir, "network"), "offline");
+
         public string[] BrowserOpened() => Output.ToString().Split('\n').Where(l => l.StartsWith("[device] browser opens ")).Select(l => l.Substring(23).Trim()).ToArray();
+
+        bool disposed;
 
         public void Dispose()
         {
+            if (disposed) return;
+            disposed = true;
             if (!process.HasExited)
             {
                 process.StandardInput.WriteLine("quit");
