@@ -140,7 +140,6 @@ namespace Android.Webkit
         public bool CanGoBack => history.Count > 1;
         /// <summary>Every script the page was asked to run, in order.</summary>
         public List<string> Scripts { get; } = new List<string>();
-        public static event Action<WebView> PageChanged;
 
         public void SetWebViewClient(WebViewClient webViewClient) => client = webViewClient;
         public void SetWebChromeClient(WebChromeClient webChromeClient) { }
@@ -196,7 +195,7 @@ namespace Android.Webkit
                             }
                             client.OnPageCommitVisible(this, url);
                             client.OnPageFinished(this, url);
-                            PageChanged?.Invoke(this);
+                            DeviceHost.Log("page " + LastStatus + " " + url);
                         });
                     }
                 }
@@ -204,6 +203,7 @@ namespace Android.Webkit
                 {
                     DeviceHost.MainLooper.Post(() =>
                     {
+                        DeviceHost.Log("page error " + url + ": " + e.Message);
                         client.OnReceivedError(this, webRequest, new WebResourceError { ErrorCode = ClientError.Connect, Description = e.Message });
                         client.OnReceivedError(this, ClientError.Connect, e.Message, url);
                     });

@@ -129,15 +129,14 @@ namespace tougou_core.Services
         }
 
         /// <summary>
-        /// Stores the login: the token, the encrypted credentials, the login ID, the day limit, the
-        /// user system and the deal count.
+        /// Stores the login: the token, the encrypted credentials, the day limit, the user system and
+        /// the deal count.
         /// </summary>
         public void Save(LoginModel login)
         {
             Store(AppConst.STORAGE_TOKEN_KEY, login.Certificate);
             Store(AppConst.ENCRYPTED_USER_NAME_LOGIN, login.EncryptedUserName);
             Store(AppConst.ENCRYPTED_PASSWORD_LOGIN, login.EncryptedPassword);
-            Store("username", login.UserName);
             Store(AppConst.OVER_TIME_LATE, login.NumberDateRelogin.ToString());
             Store(AppConst.STORAGE_USER_SISTEM_KEY, login.UserSystem);
             Store("deal_count", login.DealCount.ToString());

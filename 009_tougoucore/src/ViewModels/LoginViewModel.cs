@@ -57,9 +57,11 @@ namespace tougou_core.ViewModels
             service.DeleteLogin();
         }
 
+        /// <summary>Stores the new login and its login ID.</summary>
         public void SaveNewDataLogin()
         {
             service.Save(service.Login);
+            service.Store("username", service.Login.UserName);
         }
 
         public void SaveDataLocalStorage(string key, string value)

@@ -118,6 +118,15 @@ namespace tougou_core.Views
 			};
 
 			registerListenerEvent();
+
+			// After a login, this device is registered at NCMB with the login's external unique id.
+			if (LoginService.ExternalUniqueID != null)
+			{
+				string externalUniqueID = LoginService.ExternalUniqueID;
+				NCMB.Instance.ApplicationKey = Config.AppSetting.NCMB_APPLICATION_KEY;
+				NCMB.Instance.ClientKey = Config.AppSetting.NCMB_CLIENT_KEY;
+				Task.Run(() => InitNifty(externalUniqueID));
+			}
 		}
 
 		public void InitNifty(string ExternalUniqueID)
