@@ -271,6 +271,10 @@ namespace Android.Webkit
                     .First(x => x.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name == "invokeAction");
                 invoke.Invoke(bridge, new object[] { m.Groups[2].Success ? Regex.Unescape(m.Groups[2].Value) : "undefined", m.Groups[1].Value });
             }
+            else
+            {
+                DeviceHost.Log("page ran script " + text);
+            }
             var json = value == null ? "null" : JsonSerializer.Serialize(value, new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
             if (resultCallback != null)
             {
