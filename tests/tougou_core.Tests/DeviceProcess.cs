@@ -15,6 +15,7 @@ namespace tougou_core.Tests
     {
         public static readonly string Root = FindRoot();
         readonly Process process;
+        readonly System.Collections.Concurrent.BlockingCollection<string> lines = new System.Collections.Concurrent.BlockingCollection<string>();
 
         public string DataDir { get; }
         /// <summary>Everything the device printed so far.</summary>
@@ -39,6 +40,12 @@ namespace tougou_core.Tests
                 start.Environment["SSL_CERT_FILE"] = server.CaFile;
             }
             process = Process.Start(start);
+            new System.Threading.Thread(() =>
+            {
+                string line;
+                while ((line = process.StandardOutput.ReadLine()) != null) lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
             Read();
         }
 
@@ -60,7 +67,7 @@ namespace tougou_core.Tests
         {
             StringBuilder screen = null;
             string line;
-            while ((line = process.StandardOutput.ReadLine()) != null && line != "--- ready")
+            while (lines.TryTake(out line, TimeSpan.FromSeconds(60)) && line != "--- ready")
             {
                 Output.AppendLine(line);
                 if (line.StartsWith("== ")) screen = new StringBuilder();
