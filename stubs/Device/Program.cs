@@ -93,7 +93,6 @@ static class Program
             if (listener.Name != "HttpHandlerDiagnosticListener") return;
             listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
             {
-                if (Environment.GetEnvironmentVariable("DEVICE_DEBUG") != null) Console.Error.WriteLine(DateTime.Now.ToString("ss.fff") + " " + e.Key + " " + e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value));
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref httpInFlight);
                 if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref httpInFlight);
             }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
@@ -125,7 +124,6 @@ static class Program
                 targets = found;
                 return text;
             });
-            if (Environment.GetEnvironmentVariable("DEVICE_DEBUG") != null) Console.Error.WriteLine(DateTime.Now.ToString("ss.fff") + " settle http=" + httpInFlight + " idle=" + DeviceHost.MainLooper.IsIdle + " still=" + still);
             still = now == screen && DeviceHost.MainLooper.IsIdle && Volatile.Read(ref httpInFlight) == 0 ? still + 1 : 0;
             screen = now;
         }
