@@ -14,7 +14,7 @@ for _ in $(seq 1 300); do
   sleep 0.1
 done
 [ -s "$state/proxy_port" ] || { echo "backend stand-in did not start"; kill "$pid"; exit 1; }
-export https_proxy="http://127.0.0.1:$(cat "$state/proxy_port")" SSL_CERT_FILE="$state/ca.pem"
+export https_proxy="http://127.0.0.1:$(cat "$state/proxy_port")" SSL_CERT_FILE="$state/ca.pem" CURL_CA_BUNDLE="$state/ca.pem"
 "$@"
 status=$?
 kill "$pid" 2>/dev/null
