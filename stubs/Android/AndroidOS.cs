@@ -156,11 +156,6 @@ namespace Android.App
             lock (Channels) Channels.Remove(channelId);
         }
 
-        public IList<NotificationChannel> NotificationChannels
-        {
-            get { lock (Channels) return Channels.Values.ToList(); }
-        }
-
         public void Notify(int id, Notification notification)
         {
             DeviceHost.Show(new ShownNotification { Id = id, Title = notification.Title, Text = notification.Text, ContentIntent = notification.ContentIntent?.Intent });

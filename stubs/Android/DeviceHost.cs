@@ -91,8 +91,6 @@ namespace Android
     {
         public static Looper MainLooper { get; private set; } = new Looper();
         public static Activity CurrentActivity { get; internal set; }
-        /// <summary>Addresses the device's browser was asked to open, in order.</summary>
-        public static List<string> Browser { get; } = new List<string>();
         public static List<ShownNotification> Notifications { get; } = new List<ShownNotification>();
         /// <summary>A chooser waiting for the user: the activity and its request code.</summary>
         public static (Activity activity, int requestCode)? PendingChooser { get; internal set; }
@@ -102,11 +100,8 @@ namespace Android
 
         static DeviceHost()
         {
-            Xamarin.Essentials.Launcher.Opened += url =>
-            {
-                lock (Browser) Browser.Add(url);
-                Log("browser opens " + url);
-            };
+            // The device's browser shows each address it is handed.
+            Xamarin.Essentials.Launcher.Opened += url => Log("browser opens " + url);
         }
 
         public static string DataDir => Xamarin.Essentials.FileSystem.AppDataDirectory;
