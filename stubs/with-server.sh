@@ -1,10 +1,12 @@
 #!/usr/bin/env bash
-# Runs CMD with the backend stand-in (stubs/Server) listening: builds and starts it, exports
-# https_proxy and SSL_CERT_FILE so the app's hosts reach it, runs CMD, stops the server and
-# returns CMD's status.
+# Runs CMD with the backend stand-in (stubs/Server) listening: restores the solution's packages,
+# builds and starts the server, exports https_proxy and SSL_CERT_FILE so the app's hosts reach
+# it, runs CMD, stops the server and returns CMD's status.
 set -u
 root="$(cd "$(dirname "$0")/.." && pwd)"
 state="$(mktemp -d)"
+# Packages are restored before the proxy is set, which answers only the app's hosts.
+dotnet restore "$root/tougou_core.sln" -nologo -v q >"$state/restore.log" 2>&1 || { cat "$state/restore.log"; exit 1; }
 dotnet build "$root/stubs/Server/Server.csproj" -nologo -v q -o "$state/bin" >"$state/build.log" 2>&1 || { cat "$state/build.log"; exit 1; }
 dotnet "$state/bin/Server.dll" "$state" >"$state/server.log" 2>&1 &
 pid=$!

@@ -167,7 +167,8 @@ static class Program
                 looper.Post(((FormsAppCompatActivity)activity).OnBackPressed);
                 break;
             case "sleep":
-                looper.Post(activity.PerformPause);
+                // The clock moves only once the app has paused, so the pause is timed before the move.
+                looper.Invoke(() => { activity.PerformPause(); return 0; });
                 if (int.TryParse(rest, out var minutes))
                 {
                     var clock = System.IO.File.Exists(ClockFile) ? System.IO.File.ReadAllText(ClockFile).Trim().TrimStart('+').TrimEnd('m') : "0";

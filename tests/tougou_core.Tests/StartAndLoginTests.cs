@@ -149,9 +149,13 @@ namespace tougou_core.Tests
             device.Do("sleep 29");
             device.Do("resume");
             Assert.DoesNotContain("shows LoadingPage", device.Output.ToString());
-            device.Do("sleep 30");
-            Assert.Contains("== MasterPage", device.Do("resume"));
-            Assert.Contains("shows LoadingPage", device.Output.ToString());
+            // Each pause of 30 minutes logs in again, however soon the clock moves after it.
+            for (var round = 1; round <= 5; round++)
+            {
+                device.Do("sleep 30");
+                Assert.Contains("== MasterPage", device.Do("resume"));
+                Assert.Equal(round, System.Text.RegularExpressions.Regex.Matches(device.Output.ToString(), "shows LoadingPage").Count);
+            }
         }
     }
 
