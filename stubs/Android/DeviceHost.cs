@@ -6,6 +6,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Android.App;
@@ -102,6 +105,32 @@ namespace Android
         {
             // The device's browser shows each address it is handed.
             Xamarin.Essentials.Launcher.Opened += url => Log("browser opens " + url);
+            HttpClient.DefaultProxy = new Network(HttpClient.DefaultProxy);
+        }
+
+        /// <summary>
+        /// The device's network: while Connectivity has no internet, every request of the app and
+        /// its web view goes to a port that refuses it, so it fails as a connection failure.
+        /// </summary>
+        class Network : IWebProxy
+        {
+            readonly IWebProxy configured;
+            readonly Socket closed = new Socket(SocketType.Stream, ProtocolType.Tcp);
+
+            public Network(IWebProxy configured)
+            {
+                this.configured = configured;
+                // Bound and never listening, so connections to it are refused.
+                closed.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            }
+
+            static bool Online => Xamarin.Essentials.Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet;
+
+            public ICredentials Credentials { get; set; }
+
+            public Uri GetProxy(Uri destination) => Online ? configured.GetProxy(destination) : new Uri("http://" + closed.LocalEndPoint);
+
+            public bool IsBypassed(Uri host) => Online && configured.IsBypassed(host);
         }
 
         public static string DataDir => Xamarin.Essentials.FileSystem.AppDataDirectory;

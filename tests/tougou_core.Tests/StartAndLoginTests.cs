@@ -45,6 +45,20 @@ namespace tougou_core.Tests
         }
 
         [Fact]
+        public void OfflineLoginShowsTheNetworkErrorAndOnlineLogsIn()
+        {
+            using var device = new DeviceProcess(DataDir);
+            device.Do("offline");
+            device.Do("tap はい");
+            var screen = device.LogIn("ws001", "pass-ws001");
+            Assert.Contains("== LoginPage", screen);
+            Assert.Contains("通信エラーが発生しました。電波の良い場所で再度お試しください。", screen);
+            device.Do("tap はい");
+            device.Do("online");
+            Assert.Contains("== MasterPage", device.Do("tap ログイン"));
+        }
+
+        [Fact]
         public void RefusedLoginShowsTheServersMessageAndKeepsThePageUsable()
         {
             using var device = new DeviceProcess(DataDir);
