@@ -434,7 +434,7 @@ namespace Android.Provider
 
 namespace Android.Net
 {
-    public class Uri
+    public class Uri : Java.Lang.Object
     {
         readonly string text;
 

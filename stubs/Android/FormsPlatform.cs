@@ -179,6 +179,14 @@ namespace Xamarin.Forms.Platform.Android
             application.SendSleep();
         }
 
+        /// <summary>Callbacks waiting for the result of an activity the platform started, by request code.</summary>
+        internal static readonly System.Collections.Generic.Dictionary<int, Action<Result, Intent>> ResultCallbacks = new System.Collections.Generic.Dictionary<int, Action<Result, Intent>>();
+
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            if (ResultCallbacks.Remove(requestCode, out var callback)) callback(resultCode, data);
+        }
+
         /// <summary>The hardware back key: the top page decides.</summary>
         public void OnBackPressed()
         {
@@ -326,9 +334,13 @@ namespace Xamarin.Forms.Platform.Android
 
     public class FormsWebChromeClient : global::Android.Webkit.WebChromeClient
     {
+        const int ChooseFileRequestCode = 1;
+
+        /// <summary>Opens a chooser; its result (a picked file's address, or null) goes to the page's callback.</summary>
         protected bool ChooseFile(global::Android.Webkit.IValueCallback filePathCallback, Intent intent, string title)
         {
-            ((Activity)Xamarin.Forms.Forms.Context).StartActivityForResult(Intent.CreateChooser(intent, title), 1);
+            FormsAppCompatActivity.ResultCallbacks[ChooseFileRequestCode] = (resultCode, data) => filePathCallback.OnReceiveValue(resultCode == Result.Ok ? data?.Data : null);
+            ((Activity)Xamarin.Forms.Forms.Context).StartActivityForResult(Intent.CreateChooser(intent, title), ChooseFileRequestCode);
             return true;
         }
     }

@@ -127,6 +127,7 @@ namespace Android.Webkit
         readonly HashSet<string> bridgeFunctions = new HashSet<string>();
         readonly List<string> history = new List<string>();
         WebViewClient client = new WebViewClient();
+        WebChromeClient chrome = new WebChromeClient();
 
         public WebView(Content.Context context) { }
 
@@ -142,7 +143,7 @@ namespace Android.Webkit
         public List<string> Scripts { get; } = new List<string>();
 
         public void SetWebViewClient(WebViewClient webViewClient) => client = webViewClient;
-        public void SetWebChromeClient(WebChromeClient webChromeClient) { }
+        public void SetWebChromeClient(WebChromeClient webChromeClient) => chrome = webChromeClient;
         public void AddJavascriptInterface(Java.Lang.Object obj, string name) => interfaces[name] = obj;
         public void RemoveJavascriptInterface(string name) => interfaces.Remove(name);
         public void Destroy() { }
@@ -209,6 +210,18 @@ namespace Android.Webkit
                     });
                 }
             });
+        }
+
+        /// <summary>The page's file input is tapped: the chrome client is asked to choose a file for it.</summary>
+        public void TapFileInput()
+        {
+            chrome.OnShowFileChooser(this, new FileInput(), new WebChromeClient.FileChooserParams());
+        }
+
+        /// <summary>The page's file input, which logs the file it gets.</summary>
+        class FileInput : Java.Lang.Object, IValueCallback
+        {
+            public void OnReceiveValue(Java.Lang.Object value) => DeviceHost.Log(value == null ? "page got no file" : "page got file " + value);
         }
 
         public void GoBack()

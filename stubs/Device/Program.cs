@@ -17,7 +17,7 @@ using Xamarin.Forms.Platform.Android;
 
 static class Program
 {
-    const string Help = "commands: tap N | type N TEXT | back | sleep [MINUTES] | resume | offline | online | token TEXT | push JSON | open URL|N | js SCRIPT | pick PATH | cancel | quit";
+    const string Help = "commands: tap N | type N TEXT | back | sleep [MINUTES] | resume | offline | online | token TEXT | push JSON | open URL|N | js SCRIPT | upload | pick PATH | cancel | quit";
     static int httpInFlight;
     static List<Screen.Target> targets = new List<Screen.Target>();
     static string lastScreen;
@@ -217,8 +217,12 @@ static class Program
                 DeviceHost.Deliver(intent);
                 break;
             case "js":
-                var web = Find<Xamarin.Forms.WebView>(FormsAppCompatActivity.TopPage) ?? throw new InvalidOperationException("no web page is shown");
-                looper.Post(() => ((Xamarin.Forms.Platform.Android.WebViewRenderer)Renderers.Of(web)).Control.EvaluateJavascript(rest, null));
+                var page = WebPage();
+                looper.Post(() => page.EvaluateJavascript(rest, null));
+                break;
+            case "upload":
+                var form = WebPage();
+                looper.Post(form.TapFileInput);
                 break;
             case "pick":
                 DeviceHost.AnswerChooser(rest);
@@ -238,6 +242,13 @@ static class Program
         // A text names the element that ends with it, else the first that holds it.
         return targets.FirstOrDefault(t => t.Text == which || (t.Text ?? "").EndsWith(" " + which))
             ?? targets.FirstOrDefault(t => (t.Text ?? "").Contains(which)) ?? throw new ArgumentException("no element " + which);
+    }
+
+    /// <summary>The native web view of the page shown.</summary>
+    static Android.Webkit.WebView WebPage()
+    {
+        var web = Find<Xamarin.Forms.WebView>(FormsAppCompatActivity.TopPage) ?? throw new InvalidOperationException("no web page is shown");
+        return ((Xamarin.Forms.Platform.Android.WebViewRenderer)Renderers.Of(web)).Control;
     }
 
     static T Find<T>(Element root) where T : Element

@@ -25,22 +25,14 @@ namespace tougou_core.Tests
     /// <summary>The Android stand-in in this process, started once, as the head starts it.</summary>
     static class AndroidPlatform
     {
-        public static readonly PickerActivity Activity = Start();
+        /// <summary>The head's activity, which answers the chooser; its app is an empty one.</summary>
+        public static readonly tougou_core.Droid.MainActivity Activity = Start();
 
-        /// <summary>Answers the chooser as the head's MainActivity does.</summary>
-        public class PickerActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
-        {
-            protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
-            {
-                new ResourceActivityFunctionResult(requestCode, resultCode, data);
-            }
-        }
-
-        static PickerActivity Start()
+        static tougou_core.Droid.MainActivity Start()
         {
             // Loading the head brings its [Dependency] registrations.
             typeof(tougou_core.Droid.MainActivity).Assembly.GetTypes();
-            var activity = new PickerActivity();
+            var activity = new tougou_core.Droid.MainActivity();
             ActivityObject.Instance = activity;
             DeviceHost.MainLooper.Invoke(() =>
             {

@@ -138,6 +138,19 @@ namespace tougou_core.Tests
         }
 
         [Fact]
+        public void PageFileInputGetsThePickedFileOrNone()
+        {
+            using var device = new DeviceProcess(DataDir);
+            device.LogIn("pw001", "pass-pw001");
+            device.Do("upload");
+            device.Do("pick photo.png");
+            device.Do("upload");
+            device.Do("cancel");
+            Assert.Contains("[device] page got file content://storage/photo.png", device.Output.ToString());
+            Assert.Contains("[device] page got no file", device.Output.ToString());
+        }
+
+        [Fact]
         public void PageOpensTheForgottenPasswordPage()
         {
             using var device = new DeviceProcess(DataDir);
