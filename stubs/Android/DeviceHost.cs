@@ -1,6 +1,6 @@
 // Stand-in for an Android device (see README): the main looper, the device's own apps (browser,
-// notification shade, file chooser), its network and the launch of the app's launcher activity. stubs/Device and
-// the tests drive the app through this class.
+// notification shade, file chooser), its network and the launch of the app's launcher activity.
+// stubs/Device and the tests drive the app through this class.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
