@@ -116,19 +116,21 @@ namespace Android
         {
             readonly IWebProxy configured;
             readonly Socket closed = new Socket(SocketType.Stream, ProtocolType.Tcp);
+            readonly Uri refused;
 
             public Network(IWebProxy configured)
             {
                 this.configured = configured;
                 // Bound and never listening, so connections to it are refused.
                 closed.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                refused = new Uri("http://" + closed.LocalEndPoint);
             }
 
             static bool Online => Xamarin.Essentials.Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet;
 
             public ICredentials Credentials { get; set; }
 
-            public Uri GetProxy(Uri destination) => Online ? configured.GetProxy(destination) : new Uri("http://" + closed.LocalEndPoint);
+            public Uri GetProxy(Uri destination) => Online ? configured.GetProxy(destination) : refused;
 
             public bool IsBypassed(Uri host) => Online && configured.IsBypassed(host);
         }

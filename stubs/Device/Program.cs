@@ -168,7 +168,7 @@ static class Program
                 break;
             case "sleep":
                 // The clock moves only once the app has paused, so the pause is timed before the move.
-                looper.Invoke(() => { activity.PerformPause(); return 0; });
+                looper.Send(_ => activity.PerformPause(), null);
                 if (int.TryParse(rest, out var minutes))
                 {
                     var clock = System.IO.File.Exists(ClockFile) ? System.IO.File.ReadAllText(ClockFile).Trim().TrimStart('+').TrimEnd('m') : "0";
