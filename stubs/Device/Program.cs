@@ -61,12 +61,14 @@ static class Program
     /// <summary>
     /// The device's clock, which sleep MINUTES moves forward: the device runs itself again under
     /// libfaketime reading the clock file (nothing changes when libfaketime is not installed).
+    /// Its thread-safe variant: with the plain one, a timed wait of a thread that reads the clock
+    /// while it moves can wait for the whole move.
     /// </summary>
     static bool WithClock(string[] args, out int exitCode)
     {
         exitCode = 0;
         var library = new[] { "/usr/lib/x86_64-linux-gnu", "/usr/lib/aarch64-linux-gnu" }
-            .Select(dir => System.IO.Path.Combine(dir, "faketime/libfaketime.so.1")).FirstOrDefault(System.IO.File.Exists);
+            .Select(dir => System.IO.Path.Combine(dir, "faketime/libfaketimeMT.so.1")).FirstOrDefault(System.IO.File.Exists);
         if (library == null || (Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("faketime")) return false;
         if (!System.IO.File.Exists(ClockFile)) System.IO.File.WriteAllText(ClockFile, "+0");
         var self = Environment.GetCommandLineArgs();
