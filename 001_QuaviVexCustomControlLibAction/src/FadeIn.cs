@@ -14,8 +14,8 @@ namespace QuaviVex.CustomControlLib.Action
 
         public Task<bool> run(View view)
         {
-            // Animates opacity to 0 over the given milliseconds.
-            return view.FadeTo(0, this._duration);
+            // Animates opacity to 1 over the given milliseconds.
+            return view.FadeTo(1, this._duration);
         }
     }
 }

@@ -28,10 +28,10 @@ namespace QuaviVex.EventManagerLib
             {
                 // Handlers run in the order they were added; an exception from one stops the rest
                 // from running.
-                foreach(var e in myEvents)
+                foreach(var e in myEvents.ToArray())
                 {
-                    // A handler that calls Listen or StopListen for this same event changes the
-                    // list during the loop, and the enumerator then throws.
+                    // The loop runs over a copy, so a handler may call Listen or StopListen for
+                    // this same event; the change applies from the next dispatch.
                     e.execute(sender,eventArgs);
 
                 }

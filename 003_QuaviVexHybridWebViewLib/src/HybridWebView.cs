@@ -134,8 +134,7 @@ namespace QuaviVex.HybridWebViewLib
 
         void RegisterMessageCenter()
         {
-            // Only messages sent with a HybridWebView as sender reach this handler, whichever
-            // instance sent them.
+            // Only the ready message this instance sends reaches its handler.
             MessagingCenter.Subscribe<HybridWebView, EventArgs>(this, "HybridWebView_OnReady", (sender, args) =>
             {
                 // Unsubscribes on the first message, so the handler runs at most once per
@@ -146,7 +145,7 @@ namespace QuaviVex.HybridWebViewLib
                 {
                     OnReady(sender, args);
                 }
-            });
+            }, this);
         }
 
         public List<ItemAction> GetListAction()

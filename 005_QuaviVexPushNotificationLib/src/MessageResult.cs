@@ -35,7 +35,7 @@ namespace QuaviVex.PushNotificationLib
             }
             if (Data != null && Data.Count > 0)
             {
-                message += "\nData: [" + Data + "]\n";
+                message += "\nData: [" + string.Join(", ", Data) + "]\n";
             }
             return message;
         }

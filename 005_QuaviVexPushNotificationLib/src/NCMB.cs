@@ -558,7 +558,7 @@ namespace QuaviVex.PushNotificationLib
                     Result.Data = res.Target;
 
                     var local = new LocalStorage();
-                    local.Delete(NIFTY_OBJECT_ID);
+                    local.Delete(NIFTY_OBJECT);
                     var data = new Data { Key = NIFTY_OBJECT, Value = NiftyObject.ToString() };
                     local.Add(data);
                     if (local.ErrorCode != 0) { local.Update(data); }

@@ -127,7 +127,7 @@ namespace QuaviVex.ResourcesManager
         public Task<string> PickFileAsync()
         {
             var intent = new Intent();
-            intent.SetType("file/*");
+            intent.SetType("*/*");
             intent.SetAction(Intent.ActionGetContent);
             MActivity.StartActivityForResult(Intent.CreateChooser(intent, "Select File"), ResultConst.CodePickFile);
             ActivityResultFunction.ResultString = new TaskCompletionSource<string>();
@@ -177,7 +177,7 @@ namespace QuaviVex.ResourcesManager
                 try
                 {
                     var uri = Android.Net.Uri.Parse(Uri);
-                    var msInput = MActivity.ContentResolver.OpenInputStream(uri);
+                    using var msInput = MActivity.ContentResolver.OpenInputStream(uri);
 
                     var result = new MemoryStream();
                     // Copies the whole content into memory, so the array is as large as the item.

@@ -11,8 +11,8 @@ namespace QuaviVex.ResourcesManager
         }
 
         /// <summary>
-        /// Only results marked Ok complete a task; cancelled or failed results, and unknown request
-        /// codes, leave the pending task incomplete.
+        /// Results marked Ok complete a task with the pick; a cancelled or failed pick completes it
+        /// with null. Unknown request codes leave the pending task incomplete.
         /// </summary>
         public override void SwitchData()
         {
@@ -46,6 +46,14 @@ namespace QuaviVex.ResourcesManager
                         ResultString.SetResult(ResultPath());
                         break;
                 }
+            }
+            else if (RequestCode == ResultConst.CodePickImageStream)
+            {
+                ResultStream.SetResult(null);
+            }
+            else if (RequestCode >= ResultConst.CodePickAll && RequestCode <= ResultConst.CodePickAudio)
+            {
+                ResultString.SetResult(null);
             }
         }
 

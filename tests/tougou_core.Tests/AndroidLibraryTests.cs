@@ -164,8 +164,7 @@ namespace tougou_core.Tests
             File.WriteAllText(Path.Combine(DeviceHost.StorageDir, "photo.png"), "picture");
             var cancelled = picker.PickImageAsync();
             DeviceHost.AnswerChooser(null);
-            await Task.Delay(100);
-            Assert.False(cancelled.IsCompleted);
+            Assert.Null(await cancelled.WaitAsync(TimeSpan.FromSeconds(5)));
             var picked = picker.PickImageAsync();
             DeviceHost.AnswerChooser("photo.png");
             var address = await picked.WaitAsync(TimeSpan.FromSeconds(5));
@@ -269,9 +268,9 @@ namespace tougou_core.Tests
             Assert.True(done);
             Assert.Equal((100.0, 50.0, 2.0, 90.0, 0.5), AndroidPlatform.OnMain(() => (view.TranslationX, view.TranslationY, view.Scale, view.Rotation, view.Opacity)));
             await AndroidPlatform.OnMain(() => new fadeIn(10).run(view));
-            Assert.Equal(0, view.Opacity);
-            await AndroidPlatform.OnMain(() => new fadeOut(10).run(view));
             Assert.Equal(1, view.Opacity);
+            await AndroidPlatform.OnMain(() => new fadeOut(10).run(view));
+            Assert.Equal(0, view.Opacity);
             await AndroidPlatform.OnMain(() => new jumpTo(new Vec2(7, 8)).run(view));
             Assert.Equal((7.0, 8.0), (view.TranslationX, view.TranslationY));
             AndroidPlatform.OnMain(() => { view.JumpTo(1, 2); view.RunAction(new scaleTo(3, 10)); view.StopAllAction(); return 0; });

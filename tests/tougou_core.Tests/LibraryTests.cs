@@ -35,6 +35,23 @@ namespace tougou_core.Tests
             Assert.Equal(new[] { "b" }, calls);
             EventManager.StopListen("t1", b);
         }
+
+        [Fact]
+        public void HandlerThatChangesTheListenersLetsTheRestOfTheDispatchRun()
+        {
+            var calls = new List<string>();
+            EventManager.Listen("t2", (s, e) =>
+            {
+                calls.Add("first");
+                EventManager.StopListen("t2");
+                EventManager.Listen("t2", (s2, e2) => calls.Add("added"));
+            });
+            EventManager.Listen("t2", (s, e) => calls.Add("second"));
+            EventManager.Dispatch("t2", this);
+            EventManager.Dispatch("t2", this);
+            Assert.Equal(new[] { "first", "second", "added" }, calls);
+            EventManager.StopListen("t2");
+        }
     }
 
     public class LocalStorageTests : DeviceDataTest
@@ -125,6 +142,19 @@ namespace tougou_core.Tests
             view.CleanAction(0);
             view.CleanAction(9);
             Assert.DoesNotContain(view.GetListAction(), a => a.Name == nameof(First) || a.Name == nameof(Second));
+        }
+
+        [Fact]
+        public void ReadyMessageReachesOnlyTheViewThatSentIt()
+        {
+            var first = new HybridWebView();
+            var second = new HybridWebView();
+            var ready = new List<string>();
+            first.OnReady += (s, e) => ready.Add("first");
+            second.OnReady += (s, e) => ready.Add("second");
+            MessagingCenter.Send<HybridWebView, EventArgs>(second, "HybridWebView_OnReady", EventArgs.Empty);
+            MessagingCenter.Send<HybridWebView, EventArgs>(first, "HybridWebView_OnReady", EventArgs.Empty);
+            Assert.Equal(new[] { "second", "first" }, ready);
         }
     }
 
