@@ -437,15 +437,18 @@ namespace tougou_core
             if (CurrentImageVersion < LatestImageVersion)
             {
                 APIResponse<ResourceVersionApiResponse> resourceVersionResponse = await resourceVersion.GetListImageByVesionAsync();
-                if (resourceVersionResponse != null)
+                // The version is recorded only once every listed image is saved, so a failed list
+                // or download is tried again at the next load.
+                if (resourceVersionResponse == null || !await resourceVersion.DownloadAndSaveImageAsync(resourceVersionResponse.ReturnValue.ListResource, LatestImageVersion))
                 {
-                    resourceVersion.DownloadAndSaveImageAsync(resourceVersionResponse.ReturnValue.ListResource, LatestImageVersion);
+                    return;
                 }
 
                 Data dataImageVersion = new Data();
                 dataImageVersion.Key = AppConst.CURRENT_IMAGE_VERSION_KEY;
                 dataImageVersion.Value = LatestImageVersion.ToString();
-                // Update is used when a version was read earlier, and Add otherwise.
+                // Update is used when a version was read earlier, and Add otherwise. Add fails on a
+                // version kept without this user system's image, and Update then overwrites it.
                 if (isExistCurrentImageVersion)
                 {
                     localStorage.Update(dataImageVersion);
@@ -453,6 +456,10 @@ namespace tougou_core
                 else
                 {
                     localStorage.Add(dataImageVersion);
+                    if (localStorage.ErrorCode != 0)
+                    {
+                        localStorage.Update(dataImageVersion);
+                    }
                 }
             }
         }

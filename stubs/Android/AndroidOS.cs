@@ -388,6 +388,8 @@ namespace Android.Content.Res
 
 namespace Android.Graphics
 {
+    public class Bitmap { }
+
     public struct Color
     {
         public Color(int argb) { Argb = argb; }

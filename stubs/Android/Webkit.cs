@@ -25,11 +25,14 @@ namespace Android.Webkit
     public interface IWebResourceRequest
     {
         Net.Uri Url { get; }
+        bool IsForMainFrame { get; }
     }
 
+    /// <summary>A request of the page itself: this browser loads no images or scripts.</summary>
     class WebResourceRequest : IWebResourceRequest
     {
         public Net.Uri Url { get; set; }
+        public bool IsForMainFrame => true;
     }
 
     public class WebResourceError
@@ -60,7 +63,7 @@ namespace Android.Webkit
 
     public class WebViewClient
     {
-        public virtual void OnPageStarted(WebView view, string url) { }
+        public virtual void OnPageStarted(WebView view, string url, Graphics.Bitmap favicon) { }
         public virtual void OnPageCommitVisible(WebView view, string url) { }
         public virtual void OnPageFinished(WebView view, string url) { }
         public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request) => false;
@@ -170,7 +173,7 @@ namespace Android.Webkit
                 request.Headers.TryAddWithoutValidation("Cookie", cookie);
             }
             var webRequest = new WebResourceRequest { Url = Net.Uri.Parse(url) };
-            DeviceHost.MainLooper.Post(() => client.OnPageStarted(this, url));
+            DeviceHost.MainLooper.Post(() => client.OnPageStarted(this, url, null));
             Task.Run(async () =>
             {
                 try

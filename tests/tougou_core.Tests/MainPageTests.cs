@@ -45,10 +45,16 @@ namespace tougou_core.Tests
         {
             using var device = new DeviceProcess(DataDir);
             device.LogIn("foru42", "pass-foru42");
+            device.Do("tap 次の30件");
             device.Do("tap navbar_btn_menu.png");
             Assert.Contains("ログアウトしますか？", device.Do("tap ログアウト"));
             Assert.Contains("== LoginPage", device.Do("tap はい"));
             Assert.DoesNotContain("encrypted_username", device.Preferences().Keys);
+            // The list of the new login alone pages on.
+            device.LogIn("foru42", "pass-foru42");
+            var next = device.Do("tap 次の30件");
+            Assert.Contains("42件中31～42件を表示しています。", next);
+            Assert.DoesNotContain("ご契約が見つかりません。", next);
         }
     }
 
@@ -135,6 +141,8 @@ namespace tougou_core.Tests
             var sub = device.Do("js openSubWebView('https://service-a.example/mypage/sub/')");
             Assert.Contains("== SubWebViewPage", sub);
             Assert.Contains("web 200 https://service-a.example/mypage/sub/", sub);
+            device.Do("js openSubWebView('')");
+            Assert.DoesNotContain("uncaught exception", device.Output.ToString());
         }
 
         [Fact]
@@ -181,6 +189,9 @@ namespace tougou_core.Tests
             }
             Assert.DoesNotContain("push-token-1", Backend.PushTokens());
             Assert.Equal("[]", Backend.Installations(device));
+            // Logged in again, a push is shown once.
+            device.LogIn("pw001", "pass-pw001");
+            Assert.Single(device.Do("push {\"title\":\"t\",\"body\":\"b\"}").Split('\n'), l => l.Contains(": t / b"));
         }
     }
 }

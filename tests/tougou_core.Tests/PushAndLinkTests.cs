@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -34,6 +35,9 @@ namespace tougou_core.Tests
             Assert.Contains("notification 2: t3 / m3", shown);
             Assert.Contains("web 200 https://service-a.example/mypage/notice/", device.Do("open 1"));
             Assert.Contains("web 200 https://service-a.example/mypage/fcm/", device.Do("open 1"));
+            // An address outside the current site is not opened in the web view.
+            device.Do("push {\"title\":\"t4\",\"message\":\"m4\",\"url\":\"https://elsewhere.example/x\"}");
+            Assert.DoesNotContain("elsewhere.example", device.Do("open 1"));
         }
 
         [Fact]
@@ -69,7 +73,7 @@ namespace tougou_core.Tests
             }
             using var third = new DeviceProcess(DataDir);
             Assert.Contains("== MasterPage", third.Screen);
-            Assert.Single(JsonNode.Parse(Backend.Installations(third)).AsArray());
+            Assert.Equal(objectId, (string)JsonNode.Parse(Backend.Installations(third)).AsArray().Single()["objectId"]);
         }
     }
 
@@ -98,6 +102,31 @@ namespace tougou_core.Tests
             }
             using var restarted = new DeviceProcess(DataDir);
             Assert.Contains("[2] welravex.png", restarted.Screen);
+        }
+
+        [Fact]
+        public void ImagesThatFailedToDownloadAreFetchedAtTheNextStart()
+        {
+            using (var server = new ServerProcess(data =>
+            {
+                data["pageConfig"]["VersionImage"] = "2";
+                data["logos"]["foru.png"] = 3;
+            }))
+            using (new DeviceProcess(DataDir, server))
+            {
+                Assert.True(File.Exists(Path.Combine(DataDir, "Documents/welravex.png")));
+                Assert.False(File.Exists(Path.Combine(DataDir, "Documents/foru.png")));
+            }
+            using (var server = new ServerProcess(data =>
+            {
+                data["pageConfig"]["VersionImage"] = "2";
+                data["logos"]["foru.png"] = 2;
+            }))
+            using (var device = new DeviceProcess(DataDir, server))
+            {
+                Assert.True(File.Exists(Path.Combine(DataDir, "Documents/foru.png")));
+                Assert.Equal("2", device.Preferences()["curr_image_version"]);
+            }
         }
     }
 }

@@ -38,22 +38,24 @@ namespace tougou_core.ViewModels
         }
 
         /// <summary>
-        /// Despite the name, this returns nothing awaitable; the downloads are started per name
-        /// without being awaited here.
+        /// Downloads the images one by one; true when every one was saved.
         /// </summary>
-        public void DownloadAndSaveImageAsync(string resourceVersion, int targetVersion)
+        public async Task<bool> DownloadAndSaveImageAsync(string resourceVersion, int targetVersion)
         {
             // The input is a comma-separated list, e.g. "a.png,b.png" gives header_logo_a.png and
-            // header_logo_b.png; spaces after commas stay in the names.
-            string[] listResourceName = resourceVersion.Split(',');
+            // header_logo_b.png; spaces after commas stay in the names, and an empty list saves
+            // nothing.
+            string[] listResourceName = resourceVersion.Split(',', StringSplitOptions.RemoveEmptyEntries);
             var imageResourceUrl = "https://water-service.example/public/mypage/img/header/" + targetVersion + "/";
 
             var imageResource = new XResourceImage(null) {
                 Path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)
             };
 
+            bool saved = true;
             foreach(var imageName in listResourceName)
-                imageResource.UpdateByPath(imageName, imageResourceUrl + "header_logo_" + imageName, true);
+                saved &= await imageResource.UpdateByPath(imageName, imageResourceUrl + "header_logo_" + imageName, true);
+            return saved;
         }
     }
 }

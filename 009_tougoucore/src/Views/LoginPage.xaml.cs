@@ -27,11 +27,9 @@ namespace tougou_core.Views
         {
             InitializeComponent();
 
-            // Page setup runs on a worker task, so the fields it fills (viewModel, localStorage,
-            // BindingContext, the login tap handler) may not be set yet when OnAppearing runs; the
-            // login button does nothing until this finishes.
-            var autoLoginTask = new Task(initData);
-            autoLoginTask.Start();
+            // Page setup sets bindings, entry text and gesture recognizers, so it runs here on the
+            // thread that creates the page.
+            initData();
 
             layout.HeightRequest = DeviceDisplay.MainDisplayInfo.Height;
 
@@ -118,7 +116,8 @@ namespace tougou_core.Views
                             if (viewModel.GetErrorCode() == "2")
                             {
                                 // close app
-                                Process.GetCurrentProcess().CloseMainWindow();
+                                if (Device.RuntimePlatform == Device.Android)
+                                    DependencyService.Get<ISystem>().KillProcess();
                             }
                         });
 

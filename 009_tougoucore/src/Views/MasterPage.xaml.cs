@@ -32,6 +32,9 @@ namespace tougou_core.Views
 	{
 		private BodyView BodyContent;
 		private string urlHome;
+		// The push handlers of the newest main page; each new page replaces them.
+		private static FirebasePushNotificationDataEventHandler notificationReceived;
+		private static FirebasePushNotificationResponseEventHandler notificationOpened;
 		private readonly string[] arrPwurlextReplace = new string[] {
 			"pwurlext=1&",
 			"&pwurlext=1",
@@ -70,7 +73,9 @@ namespace tougou_core.Views
 				}
 			}
 			//Firebase bắn thông báo(iOS/Android)
-			CrossFirebasePushNotification.Current.OnNotificationReceived += (s, p) =>
+			CrossFirebasePushNotification.Current.OnNotificationReceived -= notificationReceived;
+			CrossFirebasePushNotification.Current.OnNotificationOpened -= notificationOpened;
+			notificationReceived = (s, p) =>
 			{
 				// Messages without both title and body are ignored.
 				if (p != null && p.Data != null && p.Data.ContainsKey("body") && p.Data.ContainsKey("title"))
@@ -112,10 +117,12 @@ namespace tougou_core.Views
 					});
 				}
 			};
-			CrossFirebasePushNotification.Current.OnNotificationOpened += (s, p) =>
+			notificationOpened = (s, p) =>
 			{
 				System.Console.WriteLine("OnNotificationOpenedOnNotificationOpened");
 			};
+			CrossFirebasePushNotification.Current.OnNotificationReceived += notificationReceived;
+			CrossFirebasePushNotification.Current.OnNotificationOpened += notificationOpened;
 
 			registerListenerEvent();
 
@@ -318,6 +325,8 @@ namespace tougou_core.Views
 			EventManager.StopListen("GoToSubWebViewPage", null);
 			EventManager.StopListen("app_resume", null);
 			EventManager.StopListen("WebviewLoadScript", "WebviewLoadScript");
+			EventManager.StopListen("GoToLoginPage", null);
+			EventManager.StopListen("event_set_home_url", null);
 		}
 
 		private void myHandleOpenSubWebView(object sender, EventArgs e)

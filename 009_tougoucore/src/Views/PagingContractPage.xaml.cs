@@ -65,6 +65,13 @@ namespace tougou_core.Views
         private Grid MenuGridView;
         public PagingPage()
         {
+            // This list takes over the paging events from any list left behind, such as one whose
+            // session was logged out.
+            foreach (var eventName in new[] { "EventStartLoadingBar", "EventStopLoadingBar", "EventGoToPrevListContract", "EventGoToNextListContract",
+                "EventActiveButtonPrevNext", "EventSetHeaderText", "EventSetFooterText" })
+            {
+                EventManager.StopListen(eventName, null);
+            }
             InitializeComponent();
             registerListenerEvent();
 			Views.MasterPageView.PopupView popup = new Views.MasterPageView.PopupView(layout);
@@ -159,7 +166,7 @@ namespace tougou_core.Views
         private void registerListenerEvent()
         {
             // These listeners are registered once with a null owner. They are not removed in
-            // OnDisappearing, unlike the menu listeners.
+            // OnDisappearing, unlike the menu listeners, but by the next list's constructor.
             EventManager.Listen("EventStartLoadingBar", startLoadingBar, null);
             EventManager.Listen("EventStopLoadingBar", stopLoadingBar, null);
             EventManager.Listen("EventGoToPrevListContract", GotoPrepreviousListContract, null);

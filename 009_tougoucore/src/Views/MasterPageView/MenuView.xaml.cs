@@ -67,7 +67,8 @@ namespace tougou_core.Views.MasterPageView
             HeaderMenuData.PaddingIcon = new Thickness(2, 5, 0, 0);
             if (Device.RuntimePlatform == Device.iOS)
             {
-                ListViewMenu.SeparatorVisibility = SeparatorVisibility.None;
+                // getDataMenu runs this off the UI thread, so the list view is changed on it.
+                Device.BeginInvokeOnMainThread(() => ListViewMenu.SeparatorVisibility = SeparatorVisibility.None);
             }
         }
 

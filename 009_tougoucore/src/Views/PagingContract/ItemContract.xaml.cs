@@ -37,7 +37,7 @@ namespace tougou_core.Views.PagingContract
 
             // The deal number comes from this card's CommandParameter, which is bound to DealNo,
             // so each card confirms its own contract.
-            var dealno = button.CommandParameter.ToString();
+            var dealno = button.CommandParameter?.ToString();
 
             if (string.IsNullOrEmpty(dealno))
             {

@@ -10,7 +10,7 @@ namespace QuaviVex.PushNotificationLib
 {
     // Service
     [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT", "com.google.firebase.INSTANCE_ID_EVENT" })]
-    [Service(Exported = true)]
+    [Service(Exported = false)]
     public class FCMService : FirebaseMessagingService
     {
         public override void OnNewToken(string p0)

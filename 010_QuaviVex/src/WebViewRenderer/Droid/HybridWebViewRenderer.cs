@@ -15,8 +15,21 @@ namespace WebViewRenderer.Droid
 {
     public class HybridWebViewRenderer : Xamarin.Forms.Platform.Android.WebViewRenderer
     {
+        /// <summary>
+        /// The site the view was opened on, which its cookies are set for, and the site of the page
+        /// being loaded or shown. Only pages of the view's own site reach the app through the bridge.
+        /// </summary>
+        string site;
+        internal volatile string pageSite;
+        internal bool IsSitePage => pageSite != null && pageSite == site;
+
         public HybridWebViewRenderer(Context context) : base(context)
         {
+        }
+
+        internal static string SiteOf(string url)
+        {
+            return System.Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.GetLeftPart(UriPartial.Authority) : null;
         }
 
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
@@ -37,11 +50,14 @@ namespace WebViewRenderer.Droid
                 registerForExecutableEventsOnCrossPlatform(new ElementChangedEventArgs<QuaviVex.HybridWebViewLib.HybridWebView>(e.OldElement as QuaviVex.HybridWebViewLib.HybridWebView, e.NewElement as QuaviVex.HybridWebViewLib.HybridWebView));
             }
 
-            (Element as QuaviVex.HybridWebViewLib.HybridWebView).OnWebViewCallback("HybridWebView_OnReady", new EventArgs());
+            (Element as QuaviVex.HybridWebViewLib.HybridWebView)?.OnWebViewCallback("HybridWebView_OnReady", new EventArgs());
         }
         protected override void Dispose(bool disposing)
         {
-            Control.Destroy();
+            if (disposing && Control != null)
+            {
+                Control.Destroy();
+            }
             base.Dispose(disposing);
         }
 
@@ -106,6 +122,7 @@ namespace WebViewRenderer.Droid
         {
             Android.Webkit.WebView nativeControl = base.CreateNativeControl();
             QuaviVex.HybridWebViewLib.HybridWebView webview = Element as QuaviVex.HybridWebViewLib.HybridWebView;
+            site = SiteOf((webview.Source as UrlWebViewSource)?.Url);
             settingCookieDefault();
             nativeControl.Settings.SetAppCacheEnabled(webview.AppCacheEnabled);
             nativeControl.Settings.DomStorageEnabled = webview.DomStorageEnabled;
@@ -131,11 +148,12 @@ namespace WebViewRenderer.Droid
         private void settingCookieDefault()
         {
             List<CookieWebview> s = (Element as HybridWebView).GetCookiesSetting();
-            if (s.Count == 0)
+            // Cookies are set for the address being opened, so without one there is nothing to do.
+            if (s.Count == 0 || !((Element as HybridWebView).Source is UrlWebViewSource source))
             {
                 return;
             }
-            string url = ((Element as HybridWebView).Source as UrlWebViewSource).Url;
+            string url = source.Url;
 
             CookieManager cookie = CookieManager.Instance;
             cookie.SetAcceptCookie(true);
@@ -190,7 +208,7 @@ namespace WebViewRenderer.Droid
         {
             HybridWebViewRenderer hybridRenderer;
 
-            if (hybridWebViewRenderer != null && hybridWebViewRenderer.TryGetTarget(out hybridRenderer))
+            if (hybridWebViewRenderer != null && hybridWebViewRenderer.TryGetTarget(out hybridRenderer) && hybridRenderer.IsSitePage)
             {
                 (hybridRenderer.Element as QuaviVex.HybridWebViewLib.HybridWebView).InvokeAction(data, actionName);
             }
@@ -240,9 +258,19 @@ namespace WebViewRenderer.Droid
 
             return actionShouldOverrideUrl(url);
         }
+        public override void OnPageStarted(Android.Webkit.WebView view, string url, Android.Graphics.Bitmap favicon)
+        {
+            base.OnPageStarted(view, url, favicon);
+            hybridWebViewRenderer.pageSite = HybridWebViewRenderer.SiteOf(url);
+        }
+
         public override void OnPageFinished(Android.Webkit.WebView view, string url)
         {
-            view.EvaluateJavascript(javascripts, null);
+            // The app's functions are defined on the pages of the view's own site only.
+            if (hybridWebViewRenderer.IsSitePage)
+            {
+                view.EvaluateJavascript(javascripts, null);
+            }
 
             base.OnPageFinished(view, url);
         }
@@ -250,6 +278,11 @@ namespace WebViewRenderer.Droid
         public override void OnReceivedError(Android.Webkit.WebView view, IWebResourceRequest request, WebResourceError error)
         {
             base.OnReceivedError(view, request, error);
+            // Only the page itself failing is an error of the page, not one of its images or scripts.
+            if (!request.IsForMainFrame)
+            {
+                return;
+            }
             WebviewRequestError errMain = new WebviewRequestError
             {
                 ErrorCode = error.ErrorCode.ToString(),
@@ -287,6 +320,10 @@ namespace WebViewRenderer.Droid
 
         public override void OnReceivedHttpError(Android.Webkit.WebView view, IWebResourceRequest request, WebResourceResponse errorResponse)
         {
+            if (!request.IsForMainFrame)
+            {
+                return;
+            }
             WebviewRequestError err = new WebviewRequestError
             {
                 ErrorCode = errorResponse.StatusCode.ToString(),

@@ -92,7 +92,9 @@ namespace tougou_core.Droid
 
             CheckOpenByDeeplink(intent);
 
-            if (Xamarin.Forms.Application.Current.MainPage is MasterPage && !string.IsNullOrEmpty(url))
+            // Any app can send this activity an intent, so only an address of the current site is
+            // opened in the web view.
+            if (Xamarin.Forms.Application.Current.MainPage is MasterPage && IsSiteAddress(url))
             {
                 var openUrlArgs = new MenuEventArgs();
                 openUrlArgs.Items = new MenuItems
@@ -101,12 +103,22 @@ namespace tougou_core.Droid
                 };
                 EventManager.Dispatch("WebviewLoad", this, openUrlArgs);
             }
-            else
+            else if (!string.IsNullOrEmpty(url))
             {
 				var editor = GetSharedPreferences("NotificationLibs", FileCreationMode.Private).Edit();
 				editor.PutString("url", url);
 				editor.Apply();
 			}
+        }
+        /// <summary>
+        /// True for a path or address that the main page's web view opens on the current site.
+        /// </summary>
+        static bool IsSiteAddress(string url)
+        {
+            var baseUrl = AppSetting.Config.baseUrl;
+            return !string.IsNullOrEmpty(url)
+                && Uri.TryCreate(Uri.IsWellFormedUriString(url, UriKind.Absolute) ? url : baseUrl + url, UriKind.Absolute, out var address)
+                && address.GetLeftPart(UriPartial.Authority) == new Uri(baseUrl).GetLeftPart(UriPartial.Authority);
         }
 		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
 		{
