@@ -79,7 +79,13 @@ namespace tougou_core.Views
             {
                 return;
             }
-            webView.Source = Uri.IsWellFormedUriString(url, UriKind.Absolute) ? url : Configuration.AppSetting.Config.baseUrl + url;
+            webView.Source = AddressOf(url);
+        }
+
+        /// <summary>The address that a path of the current domain's site, or an absolute address, opens.</summary>
+        public static string AddressOf(string url)
+        {
+            return Uri.IsWellFormedUriString(url, UriKind.Absolute) ? url : Configuration.AppSetting.Config.baseUrl + url;
         }
 
         public MainWebView GetMainWebView()

@@ -115,10 +115,9 @@ namespace tougou_core.Droid
         /// </summary>
         static bool IsSiteAddress(string url)
         {
-            var baseUrl = AppSetting.Config.baseUrl;
             return !string.IsNullOrEmpty(url)
-                && Uri.TryCreate(Uri.IsWellFormedUriString(url, UriKind.Absolute) ? url : baseUrl + url, UriKind.Absolute, out var address)
-                && address.GetLeftPart(UriPartial.Authority) == new Uri(baseUrl).GetLeftPart(UriPartial.Authority);
+                && Uri.TryCreate(BodyView.AddressOf(url), UriKind.Absolute, out var address)
+                && address.GetLeftPart(UriPartial.Authority) == new Uri(AppSetting.Config.baseUrl).GetLeftPart(UriPartial.Authority);
         }
 		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
 		{
