@@ -95,7 +95,7 @@ namespace tougou_core.Models
                     if (result.HasErrors)
                     {
                         string msg = "";
-                        foreach (ErrorDescriber errorDescriber in ((ErrorHelper)result).Errors)
+                        foreach (ErrorDescriber errorDescriber in result.Errors)
                         {
                             msg += errorDescriber.Exception.Message + " \n";
                             MenuCode = MenuErrorCode.ApiError;

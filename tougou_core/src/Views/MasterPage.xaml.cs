@@ -163,7 +163,7 @@ namespace tougou_core.Views
 						JArray jsonArr = null;
 						if (jsonArrResults["results"] != null)
 						{
-							jsonArr = JArray.Parse(((object)jsonArrResults["results"]).ToString());
+							jsonArr = JArray.Parse(jsonArrResults["results"].ToString());
 						}
 						if (jsonArr != null && jsonArr.Count > 0)
 						{
@@ -347,7 +347,7 @@ namespace tougou_core.Views
 
 			// The cookie callback does the credential and token cleanup, so nothing is wiped until
 			// the cookies are gone.
-			webView.DestroyCookies((Action)(() =>
+			webView.DestroyCookies(() =>
 			{
 				localStorage.Delete("encrypted_username");
 				localStorage.Delete("encrypted_password");
@@ -373,7 +373,7 @@ namespace tougou_core.Views
 					// delete token firebase
 					localStorage.Delete("firebase_token");
 				}
-			}));
+			});
 		}
 
 		protected override void OnAppearing()

@@ -294,7 +294,7 @@ namespace WebViewRenderer.Droid
 
         public override void OnReceivedError(Android.Webkit.WebView view, ClientError errorCode, string description, string failingUrl)
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 return; // neu la phien ban android tu 6 tro len thi dung method phia tren
             }

@@ -39,7 +39,7 @@ namespace tougou_core.Views.MasterPageView {
             // falls back to the bundled default image.
             if (res.CheckKey(resName + ".png"))
             {
-                header_logo.Source = (ImageSource)res.LoadByPath(resName + ".png");
+                header_logo.Source = res.LoadByPath(resName + ".png");
             }
             else {
                 header_logo.Source = "welravex_default_header_logo.png";
