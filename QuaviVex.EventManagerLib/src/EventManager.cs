@@ -22,7 +22,7 @@ namespace QuaviVex.EventManagerLib
         }
         public static void Dispatch(string eventName,object sender, EventArgs eventArgs = null)
         {
-            List<EventInformation> myEvents=  new List<EventInformation>();
+            List<EventInformation> myEvents;
             var hasEvents=eventManagerDic.TryGetValue(eventName, out myEvents);
             if (hasEvents)
             {
@@ -42,7 +42,7 @@ namespace QuaviVex.EventManagerLib
         public static void Listen(string eventName , EventHandler eventHandler,object owner = null)
         {
             var myevent =new EventInformation(eventName, eventHandler, owner);
-            List<EventInformation> myEvents=new List<EventInformation >();
+            List<EventInformation> myEvents;
             var hasEvents= eventManagerDic.TryGetValue(eventName, out myEvents);
             if (hasEvents)
             {
@@ -60,7 +60,7 @@ namespace QuaviVex.EventManagerLib
         }
         public static void StopListen(string eventName, object owner = null)
         {
-            List<EventInformation> myEvents = new List<EventInformation>();
+            List<EventInformation> myEvents;
             var hasEvents = eventManagerDic.TryGetValue(eventName, out myEvents);
             if (hasEvents)
             {

@@ -66,7 +66,7 @@ namespace tougou_core.Views
             _isResumeApp = isResumeApp;
             // Attaches the popup host to this page's layout so the offline popup has somewhere to
             // render.
-            var popup = new MasterPageView.PopupView(layout);
+            new MasterPageView.PopupView(layout);
             checkNetwork();
         }
 
@@ -78,11 +78,6 @@ namespace tougou_core.Views
         {
             if (!AppConst.IsNetworkConnected)
             {
-                var errorMessage = new ErrorMessage()
-                {
-                    Message = "通信エラーが発生しました。お手数ですが通信環境の良いところで再度お試しください。"
-                };
-
                 // The popup is built and opened on the main thread because it changes the UI.
                 Device.BeginInvokeOnMainThread(async () =>
                 {

@@ -68,7 +68,7 @@ namespace tougou_core.Views
             localStorage = new LocalStorage();
             _appCurrentVersion = new SystemManager().CurrentVersion;
 
-            PopupView popup = new PopupView(layout);
+            new PopupView(layout);
             BindingContext = viewModel = new LoginViewModel();
             _enablePageComponents();
             viewModel.CurrentCheckboxValue = false;

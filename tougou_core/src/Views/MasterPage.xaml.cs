@@ -501,7 +501,6 @@ namespace tougou_core.Views
 		//OTP取得
 		private async Task<Models.APIsResponse.UserInforResponse.OTPInfoData> getOTP()
 		{
-			ResultModel result = new ResultModel();
 			NameValueCollection BodyData = HttpUtility.ParseQueryString(string.Empty);
 			LocalStorage localStorage = new LocalStorage();
 			localStorage.Load("encrypted_username");

@@ -12,8 +12,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
 using QuaviVex.ResourcesManager;
 using QuaviVex.LocalStorageLib;
-using QuaviVex.ResourcesManager;
-using QuaviVex.LocalStorageLib;
 using tougou_core.Common.Utils;
 using tougou_core.Common.Constants;
 using tougou_core.Common.Helpers;
@@ -74,7 +72,7 @@ namespace tougou_core.Views
             }
             InitializeComponent();
             registerListenerEvent();
-			Views.MasterPageView.PopupView popup = new Views.MasterPageView.PopupView(layout);
+			new Views.MasterPageView.PopupView(layout);
 			this.viewModel = new ViewModels.PagingContractViewModel();
             this.pagecnt = 1;
             mask = new StackLayout();

@@ -44,7 +44,7 @@ namespace tougou_core.Views
         {
             InitializeComponent();
             // The popup host is attached to the page's root layout so popups can overlay it.
-            var popupView = new PopupView(layout);
+            new PopupView(layout);
             BindingContext = viewModel = new ResetPasswordViewModel();
 
             isForgetUsername = _isForgetUsername;
