@@ -98,7 +98,7 @@ namespace QuaviVex.LocalStorageLib
                 }
 
                 //Проверка существования такого ключа
-                var dataExists = ContainsKeyAsync(data.Key);
+                var dataExists = ContainsKey(data.Key);
                 // A key stored with an empty string reads back as non-null, so it counts as
                 // existing here.
                 if (dataExists == true)
@@ -109,7 +109,7 @@ namespace QuaviVex.LocalStorageLib
                 }
 
                 //Добавление данных
-                SetAsync(data.Key, data.Value);
+                Set(data.Key, data.Value);
 
                 //Успешное завершение оформления ответа
                 ErrorCode = (int)ErrorCodes.Success;
@@ -150,12 +150,12 @@ namespace QuaviVex.LocalStorageLib
                 }
 
                 //Проверка существования такого ключа
-                var dataExists = ContainsKeyAsync(data.Key);
+                var dataExists = ContainsKey(data.Key);
 
                 if (dataExists == true)
                 {
                     //Изменение данных
-                    SetAsync(data.Key, data.Value);
+                    Set(data.Key, data.Value);
 
                     //Успешное завершение оформления ответа
                     ErrorCode = (int)ErrorCodes.Success;
@@ -232,10 +232,9 @@ namespace QuaviVex.LocalStorageLib
         }
 
         /// <summary>
-        /// Runs synchronously despite its name; Preferences.Set returns only after the value is
-        /// written.
+        /// Preferences.Set returns only after the value is written.
         /// </summary>
-        private void SetAsync(string key, string value)
+        private void Set(string key, string value)
         {
             Preferences.Set(key, value);
         }
@@ -248,10 +247,10 @@ namespace QuaviVex.LocalStorageLib
             Preferences.Clear();
         }
         /// <summary>
-        /// Runs synchronously despite its name. Presence means a non-null stored value: any string,
-        /// including an empty one, makes this true.
+        /// Presence means a non-null stored value: any string, including an empty one, makes this
+        /// true.
         /// </summary>
-        private bool ContainsKeyAsync(string key)
+        private bool ContainsKey(string key)
         {
             var data = Preferences.Get(key, null);
             if (data == null) return false;

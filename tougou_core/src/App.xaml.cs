@@ -88,8 +88,8 @@ namespace tougou_core
             // appSetting is not awaited, so AppSetting.Config may still be unset while the next
             // two steps run.
             appSetting();
-            processLoadFristAsync();
-            checkLoadPageAsync();
+            processLoadFrist();
+            checkLoadPage();
         }
 
         protected override void OnSleep()
@@ -166,7 +166,7 @@ namespace tougou_core
             });
         }
 
-        private void processLoadFristAsync()
+        private void processLoadFrist()
         {
             // Subscribed on each OnStart and never removed.
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
@@ -174,7 +174,7 @@ namespace tougou_core
             checkVersion();
         }
 
-        private void checkLoadPageAsync()
+        private void checkLoadPage()
         {
 
             LocalStorage local = new LocalStorage();
@@ -240,7 +240,7 @@ namespace tougou_core
         private void checkVersion()
         {
             // Result is stored before EVENT_APP_RESUME is dispatched, so listeners can read it.
-            VersionApiResponse versionApiResponse = this.version.CompareVesionAsync();
+            VersionApiResponse versionApiResponse = this.version.CompareVesion();
 
             Config.AppSetting.Version_Api_Response = versionApiResponse;
 
@@ -412,7 +412,7 @@ namespace tougou_core
             int CurrentImageVersion = int.Parse(Config.AppSetting.DEFAULT_IMAGE_RESOURCE_VERSION);
 
             LocalStorage localStorage = new LocalStorage();
-            XResourceImage XmlFile = new XResourceImage(null) { Path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) };
+            XResourceImage imageResource = new XResourceImage(null) { Path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) };
 
             // Fallback user system when none is stored.
             string userSysValue = "welravex";
@@ -426,7 +426,7 @@ namespace tougou_core
 
             // The stored image version counts only if this user system's image file exists.
             // Otherwise the default version is used, so a higher latest version starts a download.
-            if (localStorage.ErrorCode == 0 && XmlFile.CheckKey(userSysValue + ".png"))
+            if (localStorage.ErrorCode == 0 && imageResource.CheckKey(userSysValue + ".png"))
             {
                 CurrentImageVersion = int.Parse(localStorage.Result.Value);
                 isExistCurrentImageVersion = true;

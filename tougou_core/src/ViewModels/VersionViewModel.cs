@@ -39,7 +39,7 @@ namespace tougou_core.ViewModels
         /// <summary>
         /// Asks the backend how this app version stands; null when it can't be asked.
         /// </summary>
-        public VersionApiResponse CompareVesionAsync()
+        public VersionApiResponse CompareVesion()
         {
             var system = new SystemManager();
             var form = ApiRequest.Form();
