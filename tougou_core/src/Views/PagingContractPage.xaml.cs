@@ -270,7 +270,7 @@ namespace tougou_core.Views
             // Builds the range label from a fixed page size of 30. For example, page 2 with 12
             // rows and 42 in total gives "42件中31～42件を表示しています。". An empty page shows a start one
             // above its end.
-            string text = string.Format("{0}件中{1}～{2}件を表示しています。", viewModel.GetTotalDeal(), ((pagecnt - 1) * 30 + 1), ((pagecnt - 1) * 30 + listDeal.Count));
+            string text = string.Format("{0}件中{1}～{2}件を表示しています。", viewModel.GetTotalDeal(), ((pagecnt - 1) * ViewModels.PagingContractViewModel.PAGE_SIZE + 1), ((pagecnt - 1) * ViewModels.PagingContractViewModel.PAGE_SIZE + listDeal.Count));
             TextNumberCurentEventArgs eventArgs = new TextNumberCurentEventArgs()
             {
                 Text = text

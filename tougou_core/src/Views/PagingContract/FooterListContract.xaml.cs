@@ -28,7 +28,7 @@ namespace tougou_core.Views.PagingContract {
             int deal_count = int.Parse(local.Result.Value);
             // Pages hold 30 items, so "next" is only needed when there are more than 30 deals;
             // "prev" starts hidden because the first page is shown first.
-            if (deal_count > 30) {
+            if (deal_count > ViewModels.PagingContractViewModel.PAGE_SIZE) {
                 btnNext.IsVisible = true;
             }
             else {

@@ -32,7 +32,7 @@ namespace tougou_core.Views.PagingContract
             // int.Parse throws if "deal_count" is missing or not numeric; more than 30 means a
             // second page exists, so 31 deals shows next and exactly 30 hides it.
             int totalCnt = int.Parse(cachDeal.Result.Value);
-            if ( totalCnt > 30 )
+            if ( totalCnt > ViewModels.PagingContractViewModel.PAGE_SIZE )
             {
                 btnNext.IsVisible = true;
             }
