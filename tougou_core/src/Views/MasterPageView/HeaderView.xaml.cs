@@ -15,7 +15,7 @@ namespace tougou_core.Views.MasterPageView {
         LocalStorage localStorage;
 
         /// <summary>
-        /// Type comment: header bar with home icon, brand logo and menu button.
+        /// Header bar with home icon, brand logo and menu button.
         /// </summary>
         public HeaderView()
         {
