@@ -17,8 +17,6 @@ using tougou_core.Services;
 
 using Plugin.FirebasePushNotification;
 
-using tougou_core.ViewModels;
-
 namespace tougou_core.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
